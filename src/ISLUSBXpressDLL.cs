@@ -1,0 +1,32 @@
+using System;
+using System.Text;
+using System.Runtime.InteropServices;
+
+namespace TalveTro
+{
+    /// <summary>
+    /// Interface that allows switchable test DLL
+    /// </summary>
+    [ComVisible(false)]
+    interface ISLUSBXpressDLL:IDisposable
+    {
+        /// <summary>
+        /// Return values are SIUSBXP_RETURN codes. The 32-bit, 64-bit and stub classes all
+        /// implement this, so callers can switch between them.
+        /// </summary>
+        int GetNumDevices(ref int lpdwNumDevices);
+        int GetProductString(int dwDeviceNum, StringBuilder lpvDeviceString, int dwFlags);
+        int Open(int dwDevice, ref uint cyHandle);
+        int Close(uint cyHandle);
+        /// <summary>
+        /// The buffer goes by ref to its first byte and must hold at least the requested byte
+        /// count.
+        /// </summary>
+        int Read(uint cyHandle, ref byte lpBuffer, int dwBytesToRead, ref int lpdwBytesReturned, int lpOverlapped);
+        int Write(uint cyHandle, ref byte lpBuffer, int dwBytesToWrite, ref int lpdwBytesWritten, int lpOverlapped);
+        int SetTimeouts(int dwReadTimeout, int dwWriteTimeout);
+        int GetTimeouts(ref int dwReadTimeout, ref int dwWriteTimeout);
+        int CheckRXQueue(uint cyHandle, ref uint lpdwNumBytesInQueue, ref uint lpdwQueueStatus);
+        int SetBaudRate(uint cyHandle, int dwBaudRate);
+    }
+}
