@@ -4,6 +4,14 @@ using System.Text;
 namespace TalveTro
 {
     /// <summary>
+    /// Return codes of the ISLUSBXpressDLL implementations, the same values as the SI_ constants.
+    /// </summary>
+    internal enum SIUSBXP_RETURN
+    {
+        SI_SUCCESS = SLUSBXpress.SI_SUCCESS
+    }
+
+    /// <summary>
     /// Wraps the USBXpress native library, choosing the 32- or 64-bit binding once at construction
     /// so callers never depend on process bitness.
     /// </summary>
@@ -87,12 +95,16 @@ namespace TalveTro
         // Constructor
         public SLUSBXpress()
         {
+#if DLL_SWITCH
+            USBXpressDLL = new CBTestNoDLLRef();
+#else
             // A pointer is 8 bytes in a 64-bit process. Loading the binding for the other bitness
             // would fail when the native library is loaded.
             if (Is64Bit())
                 USBXpressDLL = new SLUSBXpress64DLL();
             else
                 USBXpressDLL = new SLUSBXpress32DLL();
+#endif
         }
 
 

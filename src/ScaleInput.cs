@@ -284,7 +284,7 @@ namespace TalveTro
             {
                 // A reading with zero weight, zero height and no error is never reported. That
                 // filters out the empty frames the scale sends while idle.
-                if( sr.Weight != 0.0 || sr.Height != 0.0 || sr.Error != ScaleError.None )
+                if( sr.Weight != 0.0 || sr.Height != 0.0 || sr.Error != ScaleErrors.NoError )
                 {
                     // A reading identical to the last reported one is dropped, so subscribers only
                     // hear about changes.
@@ -771,10 +771,12 @@ namespace TalveTro
 
             public override void Listen()
             {
-                ListenForInputThread = new Thread( ListenForInput );
-                ListenForInputThread.Name = String.Format( "ScaleOnUSBPort.ListenForInputThread USB{0}", USBDevice );
-                DisplayThreadStatus( "Starting Listening", this.ListenForInputThread );
-                ListenForInputThread.Start();
+                Thread listenThread = new Thread( ListenForInput );
+                listenThread.Name = String.Format( "ScaleOnUSBPort.ListenForInputThread USB{0}", USBDevice );
+                DisplayThreadStatus( "Starting Listening", listenThread );
+                listenThread.Start();
+                // Stored only once started, so StopListening never joins an unstarted thread.
+                ListenForInputThread = listenThread;
             }
 
             public override void StopListening()
@@ -823,9 +825,10 @@ namespace TalveTro
                 {
                     // The whole set of port listeners is rebuilt whenever the device count
                     // changes. Device indexes are positional, so existing listeners cannot be
-                    // kept.
-                    if( NumUSBDevices != PreviousDevicesDetected )
-                        SetupPorts( NumUSBDevices );
+                    // kept. StopListening holds the same lock, so no port starts after it.
+                    lock( USBPorts )
+                        if( NumUSBDevices != PreviousDevicesDetected && !this._stopListening )
+                            SetupPorts( NumUSBDevices );
                 }
                 Thread.Sleep( 20 );             // in small chunks to be responsive
             }
@@ -880,8 +883,11 @@ namespace TalveTro
 
         public override void StopListening()
         {
-            _stopListening = true;
-            CloseDownPorts();
+            lock( USBPorts )
+            {
+                _stopListening = true;
+                CloseDownPorts();
+            }
             if( slUSBExpress != null )
             {
                 slUSBExpress.Dispose();

@@ -112,8 +112,7 @@ namespace TalveTro
                         }
                         catch (ScaleException seEx)
                         {
-                            // Only ScaleException is caught. Anything else, such as the
-                            // ArgumentException from an unknown units letter, reaches the caller
+                            // Only ScaleException is caught. Anything else reaches the caller
                             // of the scan.
                             HandleException(seEx);
                         }
@@ -251,8 +250,8 @@ namespace TalveTro
                     return ScaleUnits.Imperial;
             }
             // Only "m" and "c" are accepted. Any other value, including empty, throws
-            // ArgumentException, which the scan does not catch.
-            throw new ArgumentException(string.Format("Unknown value [{0}] for ScaleUnits", data));
+            // ScaleException, which the scan reports and skips.
+            throw new ScaleException(string.Format("Unknown value [{0}] for ScaleUnits", data));
         }
 
         internal void HandleException(Exception ex)

@@ -90,10 +90,9 @@ namespace TalveTro
                             // skip first one then stop on next one
                             if (foundSTXPrevious)
                             {
-                                // A second STX before any CR ends the reading at the byte before
-                                // it. That byte is then excluded too, because the range length is
-                                // end - start.
-                                end = cntr - 1;  // stop before new reading
+                                // A second STX before any CR ends the reading at that STX, which
+                                // is excluded from the range, as a CR is.
+                                end = cntr;  // stop before new reading
                                 tmpPos = cntr;
                             }
                             else

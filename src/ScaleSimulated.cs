@@ -176,7 +176,7 @@ namespace TalveTro
             // Polls every 10 ms instead of sleeping the whole interval, so a stop or a new
             // interval is seen promptly. The first reading goes out at once because dtNextReading
             // starts at now.
-            while (!stopGenerating && (ireadings <= _MaximumReadingsToSend))
+            while (!stopGenerating && (ireadings < _MaximumReadingsToSend))
             {
                 if (dtNextReading <= DateTime.Now)
                 {

@@ -571,7 +571,7 @@ namespace TalveTro
                     ScaleReading Reading = scale.CurrentReading();
                     // A scale counts as found only if it produced an error-free reading, meaning
                     // something was weighed during the window.
-                    if (Reading != null && Reading.Error == Scale_Error.ERROR_NONE)
+                    if (Reading != null && Reading.Error == ScaleErrors.NoError)
                     {
                         lstScalesFound.Add(scale);
                     }

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace TalveTro.Tests
+{
+    /// <summary>Scales on serial lines, recorded files and USB, and the protocols they speak.</summary>
+    public class ScaleInputTests : ScaleTest
+    {
+        const string STX = "\u0002";
+
+        [Fact]
+        public void J2_EscReadingOverASerialLine()
+        {
+            string port = StartSerialLine(out Stream scaleEnd);
+            IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSerialPort' Com='" + port + "' Baud='9600' /></ScaleList>");
+            var readings = Readings(control);
+
+            Thread.Sleep(500);
+            Send(scaleEnd, EscReading);
+            WaitFor(() => readings.Any(r => r.Error == ScaleErrors.NoError));
+
+            ScaleReading sr = control.CurrentReading();
+            Assert.Equal("1234", sr.PatientID);
+            Assert.Equal(150.5f, sr.Weight);
+            Assert.Equal(WeightUnits.Lb, sr.WeightUnit);
+            Assert.Equal(65f, sr.Height);
+            Assert.Equal(HeightUnits.In, sr.HeightUnit);
+            Assert.Equal(25.1f, sr.BMI);
+        }
+
+        [Fact]
+        public void J3_StxReadingsOverASerialLineAt2400()
+        {
+            string port = StartSerialLine(out Stream scaleEnd);
+            IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSerialPort' Com='" + port + "' Baud='2400' /></ScaleList>");
+            var readings = Readings(control);
+
+            Thread.Sleep(500);
+            Send(scaleEnd, STX + "\u0002\0\0" + "70.5\r" + STX + "\u0001\0\0" + "155.2" + STX + "\u0031\0\0" + "12.5\r" + STX + "\u0050\0\0" + "0.0\r");
+            WaitFor(() => readings.Count == 4);
+
+            Assert.Equal(new[] { 70.5f, 155.2f, -12.5f, 0f }, readings.Select(r => r.Weight));
+            Assert.Equal("Kg Lb Lb NoWeight", string.Join(" ", readings.Select(r => r.WeightUnit)));
+            Assert.Equal(ScaleErrors.Overload, readings.Last().Error);
+        }
+
+        [Theory]
+        [InlineData(0x70, ScaleErrors.MinusWeightUnder0)]
+        [InlineData(0x60, ScaleErrors.ZeroCountsTooLow)]
+        [InlineData(0x40, ScaleErrors.LowBattery)]
+        public void J3_StxErrorFlags(int flags, ScaleErrors error)
+        {
+            Assert.Equal(error, new ScaleProtocolStx().BytesToScaleReading(new byte[] { (byte)flags, 0, 0, (byte)'1' }).Error);
+        }
+
+        [Fact]
+        public void J3_StxWaitsForTheReadingEnd_AndReportsSuspectBytes()
+        {
+            ScaleProtocolStx protocol = new ScaleProtocolStx();
+            var readings = new List<ScaleReading>();
+            var suspect = new List<string>();
+            protocol.ReadingChanged += (sender, e) => readings.Add(e.Reading);
+            protocol.SuspectByteStream += (sender, e) => suspect.Add(e.Message);
+
+            Assert.Equal(0, protocol.ScanForReadingEnd(Bytes(STX + "\u0001\0\0150.5").ToList()));
+            Assert.Empty(readings);
+            Assert.Equal(0, protocol.ScanForReadingEnd(Bytes("garbage without any terminator").ToList()));
+            Assert.Equal(new[] { "No STX reading end found after 30 bytes" }, suspect);
+        }
+
+        [Fact]
+        public void J4_EachFileDroppedAtThePathIsReadOnce()
+        {
+            string input = Path.Combine(TempFolder, "in");
+            IxvoVexScale control = CreateControl(FileScale(input));
+            var readings = Readings(control);
+
+            DropFile(input, E + "R" + E + "W80" + E + "Nm");
+            DropFile(input, E + "E" + EscReading);
+            WaitFor(() => readings.Count == 2);
+            WaitFor(() => !File.Exists(input));
+
+            Assert.Equal(new[] { 80f, 150.5f }, readings.Select(r => r.Weight));
+            Assert.Equal("Kg Lb", string.Join(" ", readings.Select(r => r.WeightUnit)));
+        }
+
+        [Fact]
+        public void J5_UsbScale_SwitchesToStxOnSuspectBytes_AndDumpsThem()
+        {
+            AttachUsbScale();
+            IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleUSBProPlus' /></ScaleList>");
+            var readings = Readings(control);
+            var status = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            control.StatusUpdate += (message, exception) => status.Enqueue(message);
+
+            UsbSends(EscReading);
+            WaitFor(() => readings.Any(r => r.Weight == 150.5f));
+            UsbSends(string.Concat(Enumerable.Repeat(STX + "\u0002\0\0" + "70.5\r", 20)));
+            WaitFor(() => status.Contains("USB[0] Set baud rate to 2400 OK"));
+            UsbSends(STX + "\u0002\0\0" + "71.5\r");
+            WaitFor(() => readings.Any(r => r.Weight == 71.5f));
+
+            Assert.Contains(status, m => m != null && m.StartsWith("Switching EscProtocol:No ESC reading end found"));
+            Assert.Contains("StxProtocol", control.About());
+            string dump = File.ReadAllText(DumpFiles().Single());
+            Assert.Contains("00000000   45 02 02 00 00 37 30 2E 35  0D", dump);
+        }
+
+        [Fact]
+        public void J5_WithoutDumpProtocolSwitching_NoDumpIsWritten()
+        {
+            AttachUsbScale();
+            IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleUSBProPlus' /></ScaleList>", "DumpProtocolSwitching", "False");
+            var status = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            control.StatusUpdate += (message, exception) => status.Enqueue(message);
+            string[] dumps = DumpFiles();
+
+            UsbSends(new string('x', 151));
+            WaitFor(() => status.Contains("USB[0] Set baud rate to 2400 OK"));
+
+            Assert.Equal(dumps, DumpFiles());
+        }
+
+        [Fact]
+        public void EscReadingWithAnUnknownUnit_IsReportedAndTheNextReadingStillArrives()
+        {
+            ScaleProtocolEsc protocol = new ScaleProtocolEsc();
+            var readings = new List<ScaleReading>();
+            var errors = new List<Exception>();
+            protocol.ReadingChanged += (sender, e) => readings.Add(e.Reading);
+            protocol.StatusChanged += (sender, e) => errors.Add(e.ExceptionThrown);
+
+            string bytes = E + "R" + E + "W90" + E + "Nq" + E + "E" + EscReading;
+            Assert.Equal(bytes.Length - 1, protocol.ScanForReadingEnd(Bytes(bytes).ToList()));
+
+            Assert.Equal(150.5f, readings.Single().Weight);
+            Assert.IsType<ScaleException>(errors.Single());
+        }
+
+        [Fact]
+        public void UsbScale_DisposedWhileItsPortsAreSetUp_StopsCleanly()
+        {
+            AttachUsbScale();
+            WriteConfig("<ScaleList><Scale Type='ScaleUSBProPlus' /></ScaleList>");
+            for (int i = 0; i < 10; i++)
+            {
+                IxvoVexScale control = new IxvoVexScale();
+                Thread.Sleep(i * 5);
+                control.Dispose();
+            }
+
+            WaitFor(() => !Directory.GetFiles("/proc/self/task").Any(task => File.ReadAllText(task + "/comm").StartsWith("ScaleOnUSBPort")), 2000);
+        }
+    }
+}
