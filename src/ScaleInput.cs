@@ -771,12 +771,10 @@ namespace TalveTro
 
             public override void Listen()
             {
-                Thread listenThread = new Thread( ListenForInput );
-                listenThread.Name = String.Format( "ScaleOnUSBPort.ListenForInputThread USB{0}", USBDevice );
-                DisplayThreadStatus( "Starting Listening", listenThread );
-                listenThread.Start();
-                // Stored only once started, so StopListening never joins an unstarted thread.
-                ListenForInputThread = listenThread;
+                ListenForInputThread = new Thread( ListenForInput );
+                ListenForInputThread.Name = String.Format( "ScaleOnUSBPort.ListenForInputThread USB{0}", USBDevice );
+                DisplayThreadStatus( "Starting Listening", this.ListenForInputThread );
+                ListenForInputThread.Start();
             }
 
             public override void StopListening()
@@ -825,7 +823,8 @@ namespace TalveTro
                 {
                     // The whole set of port listeners is rebuilt whenever the device count
                     // changes. Device indexes are positional, so existing listeners cannot be
-                    // kept. StopListening holds the same lock, so no port starts after it.
+                    // kept. StopListening takes the same lock, so it never meets a port that is
+                    // still being started, and no port starts after it.
                     lock( USBPorts )
                         if( NumUSBDevices != PreviousDevicesDetected && !this._stopListening )
                             SetupPorts( NumUSBDevices );

@@ -141,17 +141,23 @@ namespace TalveTro.Tests
             Assert.IsType<ScaleException>(errors.Single());
         }
 
-        [Fact]
-        public void UsbScale_DisposedWhileItsPortsAreSetUp_StopsCleanly()
+        [Theory]
+        [InlineData("USB Scales changed")]
+        [InlineData("Starting Listening")]
+        public void UsbScale_StoppedByConfigureWhileItsPortsAreSetUp_StopsCleanly(string settingUp)
         {
-            AttachUsbScale();
-            WriteConfig("<ScaleList><Scale Type='ScaleUSBProPlus' /></ScaleList>");
-            for (int i = 0; i < 10; i++)
+            IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleUSBProPlus' /></ScaleList>");
+            ManualResetEvent reached = new ManualResetEvent(false);
+            control.StatusChanged += (sender, e) =>
             {
-                IxvoVexScale control = new IxvoVexScale();
-                Thread.Sleep(i * 5);
-                control.Dispose();
-            }
+                if (e.Message != null && e.Message.StartsWith(settingUp)) { reached.Set(); Thread.Sleep(300); }
+            };
+            AttachUsbScale();
+            Assert.True(reached.WaitOne(5000));
+
+            control.Configure();
+            System.Windows.Forms.Application.OpenForms[0].Close();
+            control.Dispose();
 
             WaitFor(() => !Directory.GetFiles("/proc/self/task").Any(task => File.ReadAllText(task + "/comm").StartsWith("ScaleOnUSBPort")), 2000);
         }
