@@ -61,12 +61,7 @@ namespace TalveTro.Tests
         [Fact]
         public void J8_AStaleReadingIsBlanked()
         {
-            string input = Path.Combine(TempFolder, "in");
-            IxvoVexScale control = CreateControl(FileScale(input), "keepLatestReadingForSeconds", "1");
-            var readings = Readings(control);
-
-            DropFile(input, EscReading);
-            WaitFor(() => readings.Any(r => r.Error == ScaleErrors.NoError));
+            IxvoVexScale control = ControlWithReading("keepLatestReadingForSeconds", "1");
             Assert.Equal(150.5f, control.CurrentReading().Weight);
 
             WaitFor(() => control.CurrentReading().Error == ScaleErrors.ScaleOffNoReading, 3000);
@@ -75,12 +70,7 @@ namespace TalveTro.Tests
         [Fact]
         public void J9_ReadingsArriveInTheUnitsRequired()
         {
-            string input = Path.Combine(TempFolder, "in");
-            IxvoVexScale control = CreateControl(FileScale(input), "unitsRequired", "Metric");
-            var readings = Readings(control);
-
-            DropFile(input, EscReading);
-            WaitFor(() => readings.Any(r => r.Error == ScaleErrors.NoError));
+            IxvoVexScale control = ControlWithReading("unitsRequired", "Metric");
 
             ScaleReading sr = control.CurrentReading();
             Assert.Equal(68.266f, sr.Weight, 3);
@@ -95,6 +85,17 @@ namespace TalveTro.Tests
 
             control.UnitsRequired = ScaleUnits.ScaleSupplied;
             Assert.Equal(WeightUnits.Lb, control.CurrentReading().WeightUnit);
+        }
+
+        /// <summary>A control whose recorded-input scale has delivered EscReading.</summary>
+        IxvoVexScale ControlWithReading(params string[] settings)
+        {
+            string input = Path.Combine(TempFolder, "in");
+            IxvoVexScale control = CreateControl(FileScale(input), settings);
+            var readings = Readings(control);
+            DropFile(input, EscReading);
+            WaitFor(() => readings.Any(r => r.Error == ScaleErrors.NoError));
+            return control;
         }
 
         [Fact]

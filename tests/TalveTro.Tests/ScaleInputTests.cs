@@ -15,11 +15,9 @@ namespace TalveTro.Tests
         [Fact]
         public void J2_EscReadingOverASerialLine()
         {
-            string port = StartSerialLine(out Stream scaleEnd);
-            IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSerialPort' Com='" + port + "' Baud='9600' /></ScaleList>");
+            IxvoVexScale control = SerialScale(9600, out Stream scaleEnd);
             var readings = Readings(control);
 
-            Thread.Sleep(500);
             Send(scaleEnd, EscReading);
             WaitFor(() => readings.Any(r => r.Error == ScaleErrors.NoError));
 
@@ -35,17 +33,24 @@ namespace TalveTro.Tests
         [Fact]
         public void J3_StxReadingsOverASerialLineAt2400()
         {
-            string port = StartSerialLine(out Stream scaleEnd);
-            IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSerialPort' Com='" + port + "' Baud='2400' /></ScaleList>");
+            IxvoVexScale control = SerialScale(2400, out Stream scaleEnd);
             var readings = Readings(control);
 
-            Thread.Sleep(500);
             Send(scaleEnd, STX + "\u0002\0\0" + "70.5\r" + STX + "\u0001\0\0" + "155.2" + STX + "\u0031\0\0" + "12.5\r" + STX + "\u0050\0\0" + "0.0\r");
             WaitFor(() => readings.Count == 4);
 
             Assert.Equal(new[] { 70.5f, 155.2f, -12.5f, 0f }, readings.Select(r => r.Weight));
             Assert.Equal("Kg Lb Lb NoWeight", string.Join(" ", readings.Select(r => r.WeightUnit)));
             Assert.Equal(ScaleErrors.Overload, readings.Last().Error);
+        }
+
+        /// <summary>A control with one serial scale on a socat line, once its port has had time to open.</summary>
+        IxvoVexScale SerialScale(int baud, out Stream scaleEnd)
+        {
+            string port = StartSerialLine(out scaleEnd);
+            IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSerialPort' Com='" + port + "' Baud='" + baud + "' /></ScaleList>");
+            Thread.Sleep(500);
+            return control;
         }
 
         [Theory]
