@@ -46,24 +46,24 @@ namespace TalveTro
         /// <summary>
         /// cyHandle is left as the caller passed it, as is lpdwBytesWritten in Write.
         /// </summary>
-        public int Open(int dwDevice, ref uint cyHandle)
+        public int Open(int dwDevice, ref IntPtr cyHandle)
         {
             return (int)SIUSBXP_RETURN.SI_SUCCESS;
         }
 
-        public int Close(uint cyHandle)
+        public int Close(IntPtr cyHandle)
         {
             return (int)SIUSBXP_RETURN.SI_SUCCESS;
         }
 
-        public int Read(uint cyHandle, ref byte lpBuffer, int dwBytesToRead, ref int lpdwBytesReturned, int lpOverlapped)
+        public int Read(IntPtr cyHandle, ref byte lpBuffer, int dwBytesToRead, ref int lpdwBytesReturned, int lpOverlapped)
         {
             // No bytes are ever returned.
             lpdwBytesReturned = 0;
             return (int)SIUSBXP_RETURN.SI_SUCCESS;
         }
 
-        public int Write(uint cyHandle, ref byte lpBuffer, int dwBytesToWrite, ref int lpdwBytesWritten, int lpOverlapped)
+        public int Write(IntPtr cyHandle, ref byte lpBuffer, int dwBytesToWrite, ref int lpdwBytesWritten, int lpOverlapped)
         {
             return (int)SIUSBXP_RETURN.SI_SUCCESS;
         }
@@ -81,14 +81,14 @@ namespace TalveTro
             return (int)SIUSBXP_RETURN.SI_SUCCESS;
         }
 
-        public int CheckRXQueue(uint cyHandle, ref uint lpdwNumBytesInQueue, ref uint lpdwQueueStatus)
+        public int CheckRXQueue(IntPtr cyHandle, ref uint lpdwNumBytesInQueue, ref uint lpdwQueueStatus)
         {
             lpdwNumBytesInQueue = 0;
             lpdwQueueStatus = 0;
             return (int)SIUSBXP_RETURN.SI_SUCCESS;
         }
 
-        public int SetBaudRate(uint cyHandle, Int32 dwBaudRate)
+        public int SetBaudRate(IntPtr cyHandle, Int32 dwBaudRate)
         {
             return (int)SIUSBXP_RETURN.SI_SUCCESS;
         }

@@ -16,17 +16,17 @@ namespace TalveTro
         /// </summary>
         int GetNumDevices(ref int lpdwNumDevices);
         int GetProductString(int dwDeviceNum, StringBuilder lpvDeviceString, int dwFlags);
-        int Open(int dwDevice, ref uint cyHandle);
-        int Close(uint cyHandle);
+        int Open(int dwDevice, ref IntPtr cyHandle);
+        int Close(IntPtr cyHandle);
         /// <summary>
         /// The buffer goes by ref to its first byte and must hold at least the requested byte
         /// count.
         /// </summary>
-        int Read(uint cyHandle, ref byte lpBuffer, int dwBytesToRead, ref int lpdwBytesReturned, int lpOverlapped);
-        int Write(uint cyHandle, ref byte lpBuffer, int dwBytesToWrite, ref int lpdwBytesWritten, int lpOverlapped);
+        int Read(IntPtr cyHandle, ref byte lpBuffer, int dwBytesToRead, ref int lpdwBytesReturned, int lpOverlapped);
+        int Write(IntPtr cyHandle, ref byte lpBuffer, int dwBytesToWrite, ref int lpdwBytesWritten, int lpOverlapped);
         int SetTimeouts(int dwReadTimeout, int dwWriteTimeout);
         int GetTimeouts(ref int dwReadTimeout, ref int dwWriteTimeout);
-        int CheckRXQueue(uint cyHandle, ref uint lpdwNumBytesInQueue, ref uint lpdwQueueStatus);
-        int SetBaudRate(uint cyHandle, int dwBaudRate);
+        int CheckRXQueue(IntPtr cyHandle, ref uint lpdwNumBytesInQueue, ref uint lpdwQueueStatus);
+        int SetBaudRate(IntPtr cyHandle, int dwBaudRate);
     }
 }

@@ -27,9 +27,9 @@ namespace TalveTro
     {
         #region fields
 
-        private List<IScale> _scales;
+        private List<IScale> _scales = new List<IScale>();
 
-        private List<ScaleReading> _Readings;
+        private List<ScaleReading> _Readings = new List<ScaleReading>();
         private ScaleReading _sr = new ScaleReading(ScaleErrors.NoScaleInstalled);
         private int _maximumReadingsToKeep = 300;
         private int _maximumSecondsToKeepReadings = 86400;            // one day of readings
@@ -203,6 +203,7 @@ namespace TalveTro
 
         internal void SaveConfiguration(SaveConfigHandlerArgs sa)
         {
+            Boolean saved = sa.SaveConfig;
             if (sa.SaveConfig) 
             {
                 try
@@ -220,7 +221,7 @@ namespace TalveTro
                 catch (Exception ex)
                 {
                     StatusChange(ex);               // pass bad news forward
-                    
+                    saved = false;
                 }
             }
             else 
@@ -229,7 +230,7 @@ namespace TalveTro
             }
             LoadConfiguration();                        // always load configuration
             LoadScales(LoadScalesFromConfig());         // also load all scales
-            ConfigurationComplete(sa.SaveConfig);                // subscribers can get status from either event
+            ConfigurationComplete(saved);                // subscribers can get status from either event
         }
 
         internal Boolean DumpProtocolSwitching
@@ -585,7 +586,14 @@ namespace TalveTro
             configDialog.eventLogSource = this._eventLogSource;
             configDialog.allowSimulatedScale = this._AllowSimulatedScale;
             configDialog.ScaleList = this._scales;
-            CreateEventSource();
+            try
+            {
+                CreateEventSource();
+            }
+            catch (Exception ex)
+            {
+                StatusChange(ex);               // without rights to create the source the dialog is still shown
+            }
             WriteEventLog("Configuration Started", EventLogEntryType.Information);
             configDialog.Show();
             configDialog.BringToFront();
@@ -605,9 +613,11 @@ namespace TalveTro
         {
             try
             {
-                EventLog appLog = new EventLog(EVENT_LOG_WINDOWS_APPLICATION);
-                appLog.Source = EventLogSource;
-                appLog.WriteEntry(message, type);
+                using (EventLog appLog = new EventLog(EVENT_LOG_WINDOWS_APPLICATION))
+                {
+                    appLog.Source = EventLogSource;
+                    appLog.WriteEntry(message, type);
+                }
             }
             catch (Exception ex)
             {

@@ -137,12 +137,12 @@ namespace TalveTro
             return USBXpressDLL.GetProductString(dwDeviceNum, lpvDeviceString, dwFlags);
         }
 
-        public int SI_Open(int dwDevice, ref UInt32 cyHandle)
+        public int SI_Open(int dwDevice, ref IntPtr cyHandle)
         {
             return USBXpressDLL.Open(dwDevice, ref cyHandle);
         }
 
-        public int SI_Close(UInt32 cyHandle)
+        public int SI_Close(IntPtr cyHandle)
         {
             return USBXpressDLL.Close(cyHandle);
         }
@@ -152,7 +152,7 @@ namespace TalveTro
         /// writes into it in place. dwBytesToRead must not exceed the space that follows that byte,
         /// and at most SI_MAX_READ_SIZE.
         /// </summary>
-        public int SI_Read(UInt32 cyHandle, ref byte lpBuffer, int dwBytesToRead, ref int lpdwBytesReturned, int lpOverlapped)
+        public int SI_Read(IntPtr cyHandle, ref byte lpBuffer, int dwBytesToRead, ref int lpdwBytesReturned, int lpOverlapped)
         {
             return USBXpressDLL.Read(cyHandle, 
                                      ref lpBuffer, 
@@ -165,7 +165,7 @@ namespace TalveTro
         /// As with SI_Read, dwBytesToWrite counts bytes starting from lpBuffer and is limited to
         /// SI_MAX_WRITE_SIZE.
         /// </summary>
-        public int SI_Write(UInt32 cyHandle, ref byte lpBuffer, int dwBytesToWrite, ref int lpdwBytesWritten, int lpOverlapped)
+        public int SI_Write(IntPtr cyHandle, ref byte lpBuffer, int dwBytesToWrite, ref int lpdwBytesWritten, int lpOverlapped)
         {
             return USBXpressDLL.Write(cyHandle,
                                       ref lpBuffer,
@@ -188,12 +188,12 @@ namespace TalveTro
             return USBXpressDLL.GetTimeouts(ref dwReadTimeout, ref dwWriteTimeout);
         }
 
-        public int SI_CheckRXQueue(UInt32 cyHandle, ref UInt32 lpdwNumBytesInQueue, ref UInt32 lpdwQueueStatus)
+        public int SI_CheckRXQueue(IntPtr cyHandle, ref UInt32 lpdwNumBytesInQueue, ref UInt32 lpdwQueueStatus)
         {
             return USBXpressDLL.CheckRXQueue(cyHandle, ref lpdwNumBytesInQueue, ref lpdwQueueStatus);
         }
 
-        public int SI_SetBaudRate(UInt32 cyHandle, Int32 dwBaudRate)
+        public int SI_SetBaudRate(IntPtr cyHandle, Int32 dwBaudRate)
         {
             return USBXpressDLL.SetBaudRate(cyHandle, dwBaudRate);
         }

@@ -27,20 +27,20 @@ namespace TalveTro
         private static extern int SI_GetProductString(Int32 dwDeviceNum, StringBuilder lpvDeviceString, Int32 dwFlags);
 
         [DllImport("SiUSBXp64.dll")]
-        private static extern int SI_Open(Int32 dwDevice, ref UInt32 cyHandle);
+        private static extern int SI_Open(Int32 dwDevice, ref IntPtr cyHandle);
 
         [DllImport("SiUSBXp64.dll")]
-        private static extern int SI_Close(UInt32 cyHandle);
+        private static extern int SI_Close(IntPtr cyHandle);
 
         /// <summary>
         /// ref lpBuffer passes the address of one byte, such as buffer[0], and the native read
         /// fills from there up to dwBytesToRead bytes. The array must be at least that long.
         /// </summary>
         [DllImport("SiUSBXp64.dll")]
-        private static extern int SI_Read(UInt32 cyHandle, ref byte lpBuffer, Int32 dwBytesToRead, ref Int32 lpdwBytesReturned, Int32 lpOverlapped);
+        private static extern int SI_Read(IntPtr cyHandle, ref byte lpBuffer, Int32 dwBytesToRead, ref Int32 lpdwBytesReturned, Int32 lpOverlapped);
 
         [DllImport("SiUSBXp64.dll")]
-        private static extern int SI_Write(UInt32 cyHandle, ref byte lpBuffer, Int32 dwBytesToWrite, ref Int32 lpdwBytesWritten, Int32 lpOverlapped);
+        private static extern int SI_Write(IntPtr cyHandle, ref byte lpBuffer, Int32 dwBytesToWrite, ref Int32 lpdwBytesWritten, Int32 lpOverlapped);
 
         [DllImport("SiUSBXp64.dll")]
         private static extern int SI_SetTimeouts(Int32 dwReadTimeout, Int32 dwWriteTimeout);
@@ -49,10 +49,10 @@ namespace TalveTro
         private static extern int SI_GetTimeouts(ref Int32 dwReadTimeout, ref Int32 dwWriteTimeout);
 
         [DllImport("SiUSBXp64.dll")]
-        private static extern int SI_CheckRXQueue(UInt32 cyHandle, ref UInt32 lpdwNumBytesInQueue, ref UInt32 lpdwQueueStatus);
+        private static extern int SI_CheckRXQueue(IntPtr cyHandle, ref UInt32 lpdwNumBytesInQueue, ref UInt32 lpdwQueueStatus);
 
         [DllImport("SiUSBXp64.dll")]
-        private static extern int SI_SetBaudRate(UInt32 cyHandle, Int32 dwBaudRate);
+        private static extern int SI_SetBaudRate(IntPtr cyHandle, Int32 dwBaudRate);
 
         ~SLUSBXpress64DLL()
         {
@@ -84,22 +84,22 @@ namespace TalveTro
             return SI_GetProductString(dwDeviceNum, lpvDeviceString, dwFlags);
         }
 
-        public int Open(int dwDevice, ref uint cyHandle)
+        public int Open(int dwDevice, ref IntPtr cyHandle)
         {
             return SI_Open(dwDevice, ref cyHandle);
         }
 
-        public int Close(uint cyHandle)
+        public int Close(IntPtr cyHandle)
         {
             return SI_Close(cyHandle);
         }
 
-        public int Read(uint cyHandle, ref byte lpBuffer, int dwBytesToRead, ref Int32 lpdwBytesReturned, int lpOverlapped)
+        public int Read(IntPtr cyHandle, ref byte lpBuffer, int dwBytesToRead, ref Int32 lpdwBytesReturned, int lpOverlapped)
         {
             return SI_Read(cyHandle, ref lpBuffer, dwBytesToRead, ref  lpdwBytesReturned, lpOverlapped);
         }
 
-        public int Write(uint cyHandle, ref byte lpBuffer, int dwBytesToWrite, ref Int32 lpdwBytesWritten, int lpOverlapped)
+        public int Write(IntPtr cyHandle, ref byte lpBuffer, int dwBytesToWrite, ref Int32 lpdwBytesWritten, int lpOverlapped)
         {
             return SI_Write(cyHandle, ref lpBuffer, dwBytesToWrite, ref lpdwBytesWritten, lpOverlapped);
         }
@@ -114,12 +114,12 @@ namespace TalveTro
             return SI_GetTimeouts(ref  dwReadTimeout, ref dwWriteTimeout);
         }
 
-        public int CheckRXQueue(uint cyHandle, ref uint lpdwNumBytesInQueue, ref uint lpdwQueueStatus)
+        public int CheckRXQueue(IntPtr cyHandle, ref uint lpdwNumBytesInQueue, ref uint lpdwQueueStatus)
         {
             return SI_CheckRXQueue(cyHandle, ref lpdwNumBytesInQueue, ref lpdwQueueStatus);
         }
 
-        public int SetBaudRate(uint cyHandle, int dwBaudRate)
+        public int SetBaudRate(IntPtr cyHandle, int dwBaudRate)
         {
             return SI_SetBaudRate(cyHandle, dwBaudRate);
         }

@@ -495,6 +495,21 @@ namespace TalveTro
             return true;
         }
 
+        /// <summary>
+        /// A protocol switch sets the port to the new protocol's baud rate, parity and stop bits,
+        /// and drops the bytes read at the old ones. Before Init there is no port to set.
+        /// </summary>
+        internal override void SwitchProtocol( iScaleProtocol protocol )
+        {
+            if( sp != null )
+            {
+                sp.BaudRate = protocol.DefaultBaudRate();
+                sp.Parity   = protocol.Parity();
+                sp.StopBits = protocol.StopBits();
+                _readBytes  = new List<byte>();
+            }
+        }
+
         public override void Listen()
         {
             ListenForInputThread = new Thread( ListenForInput );
@@ -635,7 +650,7 @@ namespace TalveTro
         class ScaleOnUSBPort : ScaleInput
         {
             int      USBDevice;
-            uint     DeviceHandle;
+            IntPtr   DeviceHandle;
 
             volatile bool _stopListening;
             volatile bool _newProtcol;
@@ -792,7 +807,7 @@ namespace TalveTro
                     DisplayStatus( "Already stopped listening" );
                 // The handle is cleared after the thread has been given time to close the device
                 // with it.
-                DeviceHandle = (uint)0;
+                DeviceHandle = IntPtr.Zero;
             }
 
             internal override void OutputToScale( List<byte> commandBytes )
@@ -816,7 +831,11 @@ namespace TalveTro
             {
                 // check for addition of new scale
                 int NumUSBDevices = 0;
-                int eRetStatus = slUSBExpress.SI_GetNumDevices( ref NumUSBDevices );
+                // StopListening releases the driver under the same lock, so a poll never uses it
+                // once stopping has begun.
+                int eRetStatus = -1;
+                lock( USBPorts )
+                    if( !this._stopListening ) eRetStatus = slUSBExpress.SI_GetNumDevices( ref NumUSBDevices );
                 // Both 0 and 0xFF are accepted as a usable device count. Any other status leaves
                 // the current ports untouched until the next poll.
                 if( eRetStatus == 0 || eRetStatus == 0xFF )
@@ -886,11 +905,11 @@ namespace TalveTro
             {
                 _stopListening = true;
                 CloseDownPorts();
-            }
-            if( slUSBExpress != null )
-            {
-                slUSBExpress.Dispose();
-                slUSBExpress = null;
+                if( slUSBExpress != null )
+                {
+                    slUSBExpress.Dispose();
+                    slUSBExpress = null;
+                }
             }
         }
 

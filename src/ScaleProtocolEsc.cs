@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.IO.Ports;
 
@@ -180,14 +181,15 @@ namespace TalveTro
                     {
                         case ESC_WEIGHT:
                             // On failure TryParse sets the out value to 0, so a bad number reads
-                            // the same as an absent one. Parsing follows the current culture.
-                            float.TryParse(l, out weight);
+                            // the same as an absent one. The scale sends a decimal point, whatever
+                            // the current culture.
+                            float.TryParse(l, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out weight);
                             break;
                         case ESC_HEIGHT:
-                            float.TryParse(l, out height);
+                            float.TryParse(l, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out height);
                             break;
                         case ESC_BMI:
-                            float.TryParse(l, out bmi);
+                            float.TryParse(l, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out bmi);
                             break;
                         case ESC_PATIENT_ID:
                             patientID = l;

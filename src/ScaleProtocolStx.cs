@@ -1,6 +1,7 @@
 using System;
 using System.IO.Ports;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace TalveTro
@@ -104,6 +105,9 @@ namespace TalveTro
                             }
                             break;
                         case BYTE_STX_END_READING:
+                            // A CR before any STX ends the tail of a reading that began before the
+                            // buffer, and is passed over.
+                            if (!foundSTXPrevious) break;
                             // The CR at end is excluded from the range, and the next pass resumes
                             // after it.
                             end = cntr;
@@ -183,11 +187,13 @@ namespace TalveTro
                 units = ScaleUnits.Metric;
             }
             // start output/weight recieved after first 3 bytes / header and end at length of input
+            if (rawInput.Length < NUM_BITMASK_BYTES)
+                throw new ScaleException(string.Format("STX reading of {0} bytes has no room for its flags", rawInput.Length));
             string val = Encoding.ASCII.GetString(rawInput, NUM_BITMASK_BYTES, rawInput.Length-3);
             float f = 0;
             // If the text cannot be parsed, the weight is 0, and a 0 weight has WeightUnit
-            // NoWeight.
-            Single.TryParse(val, out f);
+            // NoWeight. The scale sends a decimal point, whatever the current culture.
+            Single.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out f);
                         
             // Both bits of 0x30 must be set for the value to be negated; one bit alone leaves it
             // positive.

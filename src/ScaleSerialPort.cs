@@ -21,6 +21,7 @@ namespace TalveTro
         private ScaleReading _sr = new ScaleReading(ScaleErrors.NoScaleInstalled);
         internal String ComPort { get { return _ComPort; } }
         private String _ComPort;
+        private String _File;
         private ScaleProtocolType _ProtocolType = ScaleProtocolType.EscProtocol;
 
         /// <summary>
@@ -64,6 +65,7 @@ namespace TalveTro
             if (attrib != null)
             {
                 ScaleInputFile input = new ScaleInputFile(this._ProtocolType);
+                this._File = attrib.Value;
                 InitInput( input, attrib.Value);
                 return;
             }
@@ -158,9 +160,9 @@ namespace TalveTro
         public XmlNode Serialized()
         {
             XmlDocument doc = new XmlDocument();
-            // The Type attribute names this class so the reader can recreate it. Baud is derived
-            // from the protocol, not kept as read.
-            doc.LoadXml(String.Format("<{0} {1}='{2}' {3}='{4}' {5}='{6}'/>", "Scale", "Type", SCALE_SERIALIZATION_CLASS, ScaleSerialPort.SERIAL_ATTRIB_COMPORT, this._ComPort, ScaleSerialPort.SERIAL_ATTRIB_BAUDRATE, ScaleInput.BaudRateFromProtocol(this._ProtocolType)));
+            // The Type attribute names this class so the reader can recreate it, and a File scale
+            // keeps its File. Baud is derived from the protocol, not kept as read.
+            doc.LoadXml(String.Format("<{0} {1}='{2}' {3}='{4}' {5}='{6}'/>", "Scale", "Type", SCALE_SERIALIZATION_CLASS, this._File != null ? ScaleSerialPort.SERIAL_ATTRIB_FILE : ScaleSerialPort.SERIAL_ATTRIB_COMPORT, this._File ?? this._ComPort, ScaleSerialPort.SERIAL_ATTRIB_BAUDRATE, ScaleInput.BaudRateFromProtocol(this._ProtocolType)));
             return doc.DocumentElement;
         }
         #endregion

@@ -234,6 +234,7 @@ namespace TalveTro
 
         public void SendReading(ScaleReading sr)
         {
+            _sr = sr;
             //if evaluates true if there is anything in the invocation list
             if (this.ReadingChanged != null)
             {

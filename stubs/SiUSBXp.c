@@ -17,6 +17,9 @@
 
 static char input_path[4096];
 static long input_offset;
+/* A handle is pointer-sized, as the driver's HANDLE is; the one device's is this address. */
+static char device;
+#define DEVICE_HANDLE ((void *)&device)
 
 /* The input file, or NULL when no scale is attached; a new file starts from its beginning. */
 static const char *input_file(void)
@@ -48,17 +51,17 @@ int SI_GetNumDevices(int *numDevices)
 	return *numDevices > 0 ? SI_SUCCESS : SI_DEVICE_NOT_FOUND;
 }
 
-int SI_Open(int device, unsigned int *handle)
+int SI_Open(int deviceNum, void **handle)
 {
-	if (input_file() == NULL || device != 0)
+	if (input_file() == NULL || deviceNum != 0)
 		return SI_DEVICE_NOT_FOUND;
-	*handle = 1;
+	*handle = DEVICE_HANDLE;
 	return SI_SUCCESS;
 }
 
-int SI_Close(unsigned int handle)
+int SI_Close(void *handle)
 {
-	return handle == 1 ? SI_SUCCESS : SI_INVALID_HANDLE;
+	return handle == DEVICE_HANDLE ? SI_SUCCESS : SI_INVALID_HANDLE;
 }
 
 int SI_SetTimeouts(int readTimeout, int writeTimeout)
@@ -66,25 +69,25 @@ int SI_SetTimeouts(int readTimeout, int writeTimeout)
 	return SI_SUCCESS;
 }
 
-int SI_SetBaudRate(unsigned int handle, int baudRate)
+int SI_SetBaudRate(void *handle, int baudRate)
 {
-	return handle == 1 ? SI_SUCCESS : SI_INVALID_HANDLE;
+	return handle == DEVICE_HANDLE ? SI_SUCCESS : SI_INVALID_HANDLE;
 }
 
-int SI_CheckRXQueue(unsigned int handle, unsigned int *bytesInQueue, unsigned int *queueStatus)
+int SI_CheckRXQueue(void *handle, unsigned int *bytesInQueue, unsigned int *queueStatus)
 {
-	if (handle != 1)
+	if (handle != DEVICE_HANDLE)
 		return SI_INVALID_HANDLE;
 	*bytesInQueue = (unsigned int)bytes_waiting();
 	*queueStatus = *bytesInQueue > 0 ? 0x02 : 0x00; /* SI_RX_READY or SI_RX_EMPTY */
 	return SI_SUCCESS;
 }
 
-int SI_Read(unsigned int handle, unsigned char *buffer, int bytesToRead, int *bytesReturned, int overlapped)
+int SI_Read(void *handle, unsigned char *buffer, int bytesToRead, int *bytesReturned, int overlapped)
 {
 	FILE *f;
 	*bytesReturned = 0;
-	if (handle != 1)
+	if (handle != DEVICE_HANDLE)
 		return SI_INVALID_HANDLE;
 	if (bytes_waiting() == 0)
 		return SI_SUCCESS;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -21,11 +20,16 @@ namespace TalveTro.Tests
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSimulated' MaximumReadingsToSend='2' SecondsBetweenReadings='0.1' /></ScaleList>",
                 "AllowSimulatedScale", "True");
 
+            ScaleSimulated scale = Keep(new ScaleSimulated { MaximumReadingsToSend = 1 });
+            ScaleReading sent = null;
+            scale.ReadingChanged += (sender, e) => sent = e.Reading;
+            scale.SetDateTime(DateTime.Now);
             Thread.Sleep(1000);
 
             ScaleReading[] readings = control.AllReadings().Where(r => r.Error == ScaleErrors.NoError).ToArray();
             Assert.Equal(2, readings.Length);
             Assert.True(readings[1].Recieved - readings[0].Recieved >= TimeSpan.FromMilliseconds(90));
+            Assert.Same(sent, scale.CurrentReading());
         }
 
         [Fact]
@@ -71,6 +75,10 @@ namespace TalveTro.Tests
         public void J12_ClosingWithoutApply_SavesNothing()
         {
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSerialPort' Com='" + OtherPort + "' Baud='2400' /></ScaleList>");
+            // The event source cannot be created, as for a user without the rights to.
+            File.WriteAllText(Path.Combine(TempFolder, "eventlog"), "");
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(TempFolder, "eventlog", "logs"));
+            Keep(new Disposer(() => Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null)));
             byte[] config = File.ReadAllBytes(ConfigPath);
             var completed = new List<bool>();
             control.ConfigurationComplete += completed.Add;
@@ -150,17 +158,6 @@ namespace TalveTro.Tests
         static T Find<T>(Form dialog, string name) where T : Control
         {
             return (T)dialog.Controls.Find(name, true).Single();
-        }
-
-        static string Run(string program, string arguments)
-        {
-            ProcessStartInfo start = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
-            using (Process process = Process.Start(start))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
-            }
         }
     }
 }

@@ -34,6 +34,17 @@ namespace TalveTro.Tests
         }
 
         [Fact]
+        public void J1_WithAMalformedConfigFile_TheControlWorksWithNoScales()
+        {
+            File.WriteAllText(ConfigPath, "<configuration>");
+            IxvoVexScale control = new IxvoVexScale();
+
+            Assert.Equal("0", control.AboutInfo()["Scales Present"]);
+            Assert.Empty(control.AllReadings());
+            control.Dispose();
+        }
+
+        [Fact]
         public void J7_ReadingsAreStoredUpToTheLimit_RepeatsAndEmptyReadingsAreNotReported()
         {
             string input = Path.Combine(TempFolder, "in");

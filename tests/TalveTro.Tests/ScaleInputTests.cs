@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -51,6 +52,40 @@ namespace TalveTro.Tests
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSerialPort' Com='" + port + "' Baud='" + baud + "' /></ScaleList>");
             Thread.Sleep(500);
             return control;
+        }
+
+        [Fact]
+        public void J3_SerialInputSwitchedToStxBySuspectBytes_SetsItsPortTo2400()
+        {
+            string port = StartSerialLine(out Stream scaleEnd);
+            ScaleInputSerialPort input = new ScaleInputSerialPort(port, ScaleProtocolType.EscProtocol);
+            var readings = new System.Collections.Concurrent.ConcurrentQueue<ScaleReading>();
+            input.ReadingChanged += (sender, e) => readings.Enqueue(e.Reading);
+            input.Init();
+            input.Listen();
+            Keep(new Disposer(input.StopListening));
+            WaitFor(() => Run("stty", "-F " + port + " speed").Trim() == "9600");
+
+            Send(scaleEnd, string.Concat(Enumerable.Repeat(STX + "\u0002\0\0" + "70.5\r", 20)));
+            WaitFor(() => Run("stty", "-F " + port + " speed").Trim() == "2400");
+            Send(scaleEnd, STX + "\u0002\0\0" + "71.5\r");
+            WaitFor(() => readings.Any(r => r.Weight == 71.5f));
+        }
+
+        [Fact]
+        public void ReadingsWithADecimalPoint_ReadTheSameUnderACommaCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(25.1f, new ScaleProtocolEsc().BytesToScaleReading(Bytes(EscReading)).BMI);
+                Assert.Equal(70.5f, new ScaleProtocolStx().BytesToScaleReading(Bytes("\u0002\0\0" + "70.5")).Weight);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Theory]
@@ -130,19 +165,21 @@ namespace TalveTro.Tests
             Assert.Equal(dumps, DumpFiles());
         }
 
-        [Fact]
-        public void EscReadingWithAnUnknownUnit_IsReportedAndTheNextReadingStillArrives()
+        /// <summary>An ESC reading with an unknown unit, an STX reading too short for its flags.</summary>
+        [Theory]
+        [InlineData(ScaleProtocolType.EscProtocol, E + "R" + E + "W90" + E + "Nq" + E + "E" + EscReading, 150.5f)]
+        [InlineData(ScaleProtocolType.StxProtocol, STX + "\u0002\0\r" + STX + "\u0002\0\0" + "70.5\r", 70.5f)]
+        public void ABadReading_IsReportedAndTheNextReadingStillArrives(ScaleProtocolType type, string bytes, float weight)
         {
-            ScaleProtocolEsc protocol = new ScaleProtocolEsc();
+            iScaleProtocol protocol = type == ScaleProtocolType.EscProtocol ? (iScaleProtocol)new ScaleProtocolEsc() : new ScaleProtocolStx();
             var readings = new List<ScaleReading>();
             var errors = new List<Exception>();
             protocol.ReadingChanged += (sender, e) => readings.Add(e.Reading);
             protocol.StatusChanged += (sender, e) => errors.Add(e.ExceptionThrown);
 
-            string bytes = E + "R" + E + "W90" + E + "Nq" + E + "E" + EscReading;
             Assert.Equal(bytes.Length - 1, protocol.ScanForReadingEnd(Bytes(bytes).ToList()));
 
-            Assert.Equal(150.5f, readings.Single().Weight);
+            Assert.Equal(weight, readings.Single().Weight);
             Assert.IsType<ScaleException>(errors.Single());
         }
 

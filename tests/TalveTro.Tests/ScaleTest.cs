@@ -151,7 +151,18 @@ namespace TalveTro.Tests
             }
         }
 
-        class Disposer : IDisposable
+        protected static string Run(string program, string arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        protected class Disposer : IDisposable
         {
             readonly Action action;
             public Disposer(Action action) { this.action = action; }
