@@ -831,22 +831,22 @@ namespace TalveTro
             {
                 // check for addition of new scale
                 int NumUSBDevices = 0;
-                // StopListening releases the driver under the same lock, so a poll never uses it
-                // once stopping has begun.
-                int eRetStatus = -1;
+                // StopListening takes the same lock, so a poll never uses the driver it releases,
+                // it never meets a port that is still being started, and no port starts after it.
                 lock( USBPorts )
-                    if( !this._stopListening ) eRetStatus = slUSBExpress.SI_GetNumDevices( ref NumUSBDevices );
-                // Both 0 and 0xFF are accepted as a usable device count. Any other status leaves
-                // the current ports untouched until the next poll.
-                if( eRetStatus == 0 || eRetStatus == 0xFF )
                 {
-                    // The whole set of port listeners is rebuilt whenever the device count
-                    // changes. Device indexes are positional, so existing listeners cannot be
-                    // kept. StopListening takes the same lock, so it never meets a port that is
-                    // still being started, and no port starts after it.
-                    lock( USBPorts )
-                        if( NumUSBDevices != PreviousDevicesDetected && !this._stopListening )
+                    if( this._stopListening ) break;
+                    int eRetStatus = slUSBExpress.SI_GetNumDevices( ref NumUSBDevices );
+                    // Both 0 and 0xFF are accepted as a usable device count. Any other status
+                    // leaves the current ports untouched until the next poll.
+                    if( eRetStatus == 0 || eRetStatus == 0xFF )
+                    {
+                        // The whole set of port listeners is rebuilt whenever the device count
+                        // changes. Device indexes are positional, so existing listeners cannot be
+                        // kept.
+                        if( NumUSBDevices != PreviousDevicesDetected )
                             SetupPorts( NumUSBDevices );
+                    }
                 }
                 Thread.Sleep( 20 );             // in small chunks to be responsive
             }
