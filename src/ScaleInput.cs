@@ -76,16 +76,16 @@ namespace TalveTro
 
         #region events
 
-        ReadingChangedHandler ReadingChangedevent;
+        ReadingChangedHandler ReadingChangedEvent;
         public event ReadingChangedHandler ReadingChanged
         {
             add
             {
-                this.ReadingChangedevent += value;
+                this.ReadingChangedEvent += value;
             }
             remove
             {
-                this.ReadingChangedevent -= value;
+                this.ReadingChangedEvent -= value;
             }
         }
 
@@ -112,7 +112,7 @@ namespace TalveTro
         }
 
         internal abstract void OutputToScale( List<byte> commandBytes );
-        internal iScaleProtocol ScalePrototcol { get { return usingProtocol; } }
+        internal iScaleProtocol ScaleProtocol { get { return usingProtocol; } }
         #endregion
        
 
@@ -280,7 +280,7 @@ namespace TalveTro
 
         internal void NotifyReading( ScaleReading sr )
         {
-            if( ReadingChangedevent != null )
+            if( ReadingChangedEvent != null )
             {
                 // A reading with zero weight, zero height and no error is never reported. That
                 // filters out the empty frames the scale sends while idle.
@@ -294,7 +294,7 @@ namespace TalveTro
                         // affect the next comparison.
                         PreviousReading = sr.Clone();
                         ReadingChangedArgs e = new ReadingChangedArgs( sr );
-                        ReadingChangedevent( this, e );
+                        ReadingChangedEvent( this, e );
                     }
                 }
             }
@@ -485,9 +485,9 @@ namespace TalveTro
             sp = new SerialPort();           
             sp.PortName     = ComPort;
             // Baud rate, parity and stop bits come from the protocol active when Init is called.
-            sp.BaudRate     = this.ScalePrototcol.DefaultBaudRate();
-            sp.Parity       = this.ScalePrototcol.Parity();
-            sp.StopBits     = this.ScalePrototcol.StopBits();
+            sp.BaudRate     = this.ScaleProtocol.DefaultBaudRate();
+            sp.Parity       = this.ScaleProtocol.Parity();
+            sp.StopBits     = this.ScaleProtocol.StopBits();
             // A 10 ms read timeout keeps reads short. The loop reads only the count reported by
             // BytesToRead in any case.
             sp.ReadTimeout  = 10;
@@ -653,7 +653,7 @@ namespace TalveTro
             IntPtr   DeviceHandle;
 
             volatile bool _stopListening;
-            volatile bool _newProtcol;
+            volatile bool _newProtocol;
             Thread ListenForInputThread;
 
             public ScaleOnUSBPort( int usbDevice, ScaleProtocolType protocol ) : base(protocol) 
@@ -669,7 +669,7 @@ namespace TalveTro
             internal override void SwitchProtocol( iScaleProtocol protocol )
             {
                 // needs to be set to new baudrate etc
-                _newProtcol = true;
+                _newProtocol = true;
             }
 
             List<byte> _readBytes = new List<byte>();
@@ -715,10 +715,10 @@ namespace TalveTro
                             LastOpenStatus = 0;
                             // The baud rate is taken from the protocol active at open time. This
                             // is why a protocol switch requires a reopen.
-                            ret = slUSBExpress.SI_SetBaudRate( DeviceHandle, this.ScalePrototcol.DefaultBaudRate() );
-                            _newProtcol = false;
+                            ret = slUSBExpress.SI_SetBaudRate( DeviceHandle, this.ScaleProtocol.DefaultBaudRate() );
+                            _newProtocol = false;
                             if( SLUSBXpress.USBIsOK( ret ) )
-                                DisplayStatus( String.Format( "USB[{0}] Set baud rate to {1} OK", USBDevice, this.ScalePrototcol.DefaultBaudRate() ) );
+                                DisplayStatus( String.Format( "USB[{0}] Set baud rate to {1} OK", USBDevice, this.ScaleProtocol.DefaultBaudRate() ) );
                             else
                                 DisplayStatus(string.Format( "USB[{0}] Error Status {1} on SI_SetBaudRate",USBDevice,SLUSBXpress.USBStatusToString(ret)));
                             while( !_stopListening )
@@ -737,7 +737,7 @@ namespace TalveTro
                                 }
                                 // When the protocol has changed, leave the read loop. The device
                                 // is then closed and reopened with the new protocol's baud rate.
-                                if( _newProtcol ) 
+                                if( _newProtocol ) 
                                 {                     
                                     DisplayStatus( String.Format( "USB[{0}] Switching Protocol on SI_Open Thread:{1}", USBDevice, Thread.CurrentThread.ManagedThreadId ) );
                                     break;
@@ -780,7 +780,7 @@ namespace TalveTro
             {
                 Dictionary<string, string> returnString = new Dictionary<string, string>();
 
-                returnString.Add( "Protocol", ScalePrototcol.ProtocolType().ToString() );
+                returnString.Add( "Protocol", ScaleProtocol.ProtocolType().ToString() );
                 return returnString;
             }
 

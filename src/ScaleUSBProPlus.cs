@@ -132,7 +132,7 @@ namespace TalveTro
 
         public ScaleProtocolType ProtocolType()
         {
-            return (_scaleInput != null) ? _scaleInput.ScalePrototcol.ProtocolType() : ScaleProtocolType.EscProtocol;
+            return (_scaleInput != null) ? _scaleInput.ScaleProtocol.ProtocolType() : ScaleProtocolType.EscProtocol;
         }
 
         #endregion
