@@ -693,14 +693,14 @@ namespace TalveTro
         // Added to satisfy the tougher security with regard to calling managed .NET code from scripting.
         // This is necessary for IE 7 and later (or Security Update 896458-v2 (10 June 2008) for IE6) for calls to SetInterfaceSafetyOptions even when you use ClassInterfaceType.AutoDispatch 
         int IObjectSafety.GetInterfaceSafetyOptions( ref Guid riid,  out int pdwSupportedOptions,out int pdwEnabledOptions)      {
-            pdwSupportedOptions = (Int32)(INTERFACESAFE_FOR_UNTRUSTED_CALLER | INTERFACESAFE_FOR_UNTRUSTED_DATA);
-            pdwEnabledOptions = (Int32)(INTERFACESAFE_FOR_UNTRUSTED_CALLER |INTERFACESAFE_FOR_UNTRUSTED_DATA);
-            return (Int32)S_OK;
+            pdwSupportedOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER | INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            pdwEnabledOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER |INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            return S_OK;
         }
 
         int IObjectSafety.SetInterfaceSafetyOptions( ref Guid riid,  int dwOptionSetMask,  int dwEnabledOptions)
         {
-            return (Int32)S_OK;
+            return S_OK;
         }
 
         #endregion

@@ -263,7 +263,7 @@ namespace TalveTro
             // Only the low nibble is kept, so callers can pass a value shifted by any amount. For
             // example, 0x2F gives 'F'.
             value &= 0xf;
-            if( (uint)value <= 9 ) return (char)( '0' + value );
+            if( value <= 9 ) return (char)( '0' + value );
             return (char)( 'A' + ( value - 10 ) );
         }
 

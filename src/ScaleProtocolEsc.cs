@@ -30,8 +30,8 @@ namespace TalveTro
         internal const string ESC_UNITS_IMPERIAL = @"c";
 
         internal const byte BYTE_ESC_CHAR = 27;
-        internal const byte BYTE_ESC_NEW_READING = (byte)(82); //'R'
-        internal const byte BYTE_ESC_END_READING = (byte)(69); //'E'
+        internal const byte BYTE_ESC_NEW_READING = 82; //'R'
+        internal const byte BYTE_ESC_END_READING = 69; //'E'
         internal const string ESC_END_READING = @"E";
         internal const string ESC_CONTROL_MESSAGE = @"C";
         internal const string ESC_CONTROL_MESSAGE_DATEVALUE = @"{1}{2}{1}D{0:MMddyyyyHHmmss}{1}{3}";

@@ -27,29 +27,29 @@ namespace TalveTro
     internal class ScaleProtocolStx : iScaleProtocol
     {
         #region Constants
-        internal const byte BYTE_STX_NEW_READING = (byte)2;
-        internal const byte BYTE_STX_END_READING = (byte) 13;
+        internal const byte BYTE_STX_NEW_READING = 2;
+        internal const byte BYTE_STX_END_READING = 13;
 
         // Num bit mask for that reading
         internal const int NUM_BITMASK_BYTES = 3;
 
         // bit mask for the first byte of the response
-        internal const byte BYTE_STX_FIRST_BITMASK = (byte)0x80; //1000 0000
+        internal const byte BYTE_STX_FIRST_BITMASK = 0x80; //1000 0000
 
         // READING_UNITS are returned in the first header byte
-        internal const byte READING_UNIT_LBS = (byte)1;
-        internal const byte READING_UNIT_KGS = (byte)2;
+        internal const byte READING_UNIT_LBS = 1;
+        internal const byte READING_UNIT_KGS = 2;
 
         // READING_NEGATIVE is checked in the first header byte
-        internal const byte READING_NEGATIVE = (byte)0x30;
+        internal const byte READING_NEGATIVE = 0x30;
 
-        internal const byte READING_ERROR = (byte)0x40;
+        internal const byte READING_ERROR = 0x40;
 
         // ERRORS are returned with the uppermost four header values
-        internal const byte READING_ERROR_MINUS_WEIGHT_UNDER_0 = (byte)0x70;
-        internal const byte READING_ERROR_ZERO_COUNTS_TOO_LOW = (byte)0x60;
-        internal const byte READING_ERROR_OVERLOAD = (byte)0x50;
-        internal const byte READING_ERROR_BATTERY_LOW = (byte)0x40;
+        internal const byte READING_ERROR_MINUS_WEIGHT_UNDER_0 = 0x70;
+        internal const byte READING_ERROR_ZERO_COUNTS_TOO_LOW = 0x60;
+        internal const byte READING_ERROR_OVERLOAD = 0x50;
+        internal const byte READING_ERROR_BATTERY_LOW = 0x40;
 
         // bit mask for the second byte of response
         internal const byte BYTE_STX_SECOND_BITMASK = 0xD7; // 1101 0111
@@ -168,21 +168,21 @@ namespace TalveTro
             // Error codes are checked from most to fewest bits, because 0x70 also matches the
             // 0x60, 0x50 and 0x40 masks. Any byte with 0x40 set that matches none of the others
             // falls through to LowBattery.
-            if ( (byte)(rawInput[0] & READING_ERROR) == READING_ERROR)
+            if ( (rawInput[0] & READING_ERROR) == READING_ERROR)
             {
-                if ((byte)(rawInput[0] & READING_ERROR_MINUS_WEIGHT_UNDER_0) == READING_ERROR_MINUS_WEIGHT_UNDER_0)
+                if ((rawInput[0] & READING_ERROR_MINUS_WEIGHT_UNDER_0) == READING_ERROR_MINUS_WEIGHT_UNDER_0)
                     return new ScaleReading(ScaleErrors.MinusWeightUnder0);
-                if ((byte)(rawInput[0] & READING_ERROR_OVERLOAD) == READING_ERROR_OVERLOAD)
+                if ((rawInput[0] & READING_ERROR_OVERLOAD) == READING_ERROR_OVERLOAD)
                     return new ScaleReading(ScaleErrors.Overload);
-                if ((byte)(rawInput[0] & READING_ERROR_ZERO_COUNTS_TOO_LOW) == READING_ERROR_ZERO_COUNTS_TOO_LOW)
+                if ((rawInput[0] & READING_ERROR_ZERO_COUNTS_TOO_LOW) == READING_ERROR_ZERO_COUNTS_TOO_LOW)
                     return new ScaleReading(ScaleErrors.ZeroCountsTooLow);
-                if ((byte)(rawInput[0] & READING_ERROR) == READING_ERROR)
+                if ((rawInput[0] & READING_ERROR) == READING_ERROR)
                     return new ScaleReading(ScaleErrors.LowBattery);
             }
 
             ScaleUnits units = ScaleUnits.Imperial;
             // Bit 0x02 selects kilograms; otherwise the weight is taken as pounds.
-            if ((byte)(rawInput[0] & READING_UNIT_KGS) == READING_UNIT_KGS)
+            if ((rawInput[0] & READING_UNIT_KGS) == READING_UNIT_KGS)
             {
                 units = ScaleUnits.Metric;
             }
@@ -197,7 +197,7 @@ namespace TalveTro
                         
             // Both bits of 0x30 must be set for the value to be negated; one bit alone leaves it
             // positive.
-            if ((byte)(rawInput[0] & READING_NEGATIVE) == READING_NEGATIVE)
+            if ((rawInput[0] & READING_NEGATIVE) == READING_NEGATIVE)
             {
                 f = -f;
             }
