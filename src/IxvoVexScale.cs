@@ -31,11 +31,11 @@ namespace TalveTro
 
         private List<ScaleReading> _Readings = new List<ScaleReading>();
         private ScaleReading _sr = new ScaleReading(ScaleErrors.NoScaleInstalled);
-        private int _maximumReadingsToKeep = 300;
-        private int _maximumSecondsToKeepReadings = 86400;            // one day of readings
-        private int _keepLatestReadingForSeconds = 30;
+        private int _maximumReadingsToKeep = HOScaleConfig.SETTING_DEFAULT_MAXIMUMREADINGSTOKEEP;
+        private int _maximumSecondsToKeepReadings = HOScaleConfig.SETTING_DEFAULT_MAXIMUMSECONDSTOKEEPREADINGS;            // one day of readings
+        private int _keepLatestReadingForSeconds = HOScaleConfig.SETTING_DEFAULT_KEEPLATESTREADINGFORSECONDS;
         private ScaleUnits _unitsRequired = ScaleUnits.ScaleSupplied;
-        private string _eventLogSource = "IxvoVex";
+        private string _eventLogSource = HOScaleConfig.SETTING_DEFAULT_EVENTLOGSOURCE;
         private DateTime timeClearBlank = DateTime.MaxValue;
 
         private bool _DumpProtocolSwitching = false;

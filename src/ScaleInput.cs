@@ -345,9 +345,9 @@ namespace TalveTro
             switch( protocol )
             {
                 case ScaleProtocolType.StxProtocol:
-                    return 2400;
+                    return ScaleProtocolStx.DEFAULT_BAUD_RATE;
                 default:
-                    return 9600;
+                    return ScaleProtocolEsc.DEFAULT_BAUD_RATE;
             }
         }
     }
@@ -712,7 +712,7 @@ namespace TalveTro
                         int ret = slUSBExpress.SI_Open( USBDevice, ref DeviceHandle );
                         if( SLUSBXpress.USBIsOK( ret ) )
                         {
-                            LastOpenStatus = 0;
+                            LastOpenStatus = SLUSBXpress.SI_SUCCESS;
                             // The baud rate is taken from the protocol active at open time. This
                             // is why a protocol switch requires a reopen.
                             ret = slUSBExpress.SI_SetBaudRate( DeviceHandle, this.ScaleProtocol.DefaultBaudRate() );
@@ -837,9 +837,9 @@ namespace TalveTro
                 {
                     if( this._stopListening ) break;
                     int eRetStatus = slUSBExpress.SI_GetNumDevices( ref NumUSBDevices );
-                    // Both 0 and 0xFF are accepted as a usable device count. Any other status
-                    // leaves the current ports untouched until the next poll.
-                    if( eRetStatus == 0 || eRetStatus == 0xFF )
+                    // Both SI_SUCCESS and SI_DEVICE_NOT_FOUND are accepted as a usable device count.
+                    // Any other status leaves the current ports untouched until the next poll.
+                    if( eRetStatus == SLUSBXpress.SI_SUCCESS || eRetStatus == SLUSBXpress.SI_DEVICE_NOT_FOUND )
                     {
                         // The whole set of port listeners is rebuilt whenever the device count
                         // changes. Device indexes are positional, so existing listeners cannot be

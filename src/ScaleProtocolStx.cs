@@ -189,7 +189,7 @@ namespace TalveTro
             // start output/weight recieved after first 3 bytes / header and end at length of input
             if (rawInput.Length < NUM_BITMASK_BYTES)
                 throw new ScaleException(string.Format("STX reading of {0} bytes has no room for its flags", rawInput.Length));
-            string val = Encoding.ASCII.GetString(rawInput, NUM_BITMASK_BYTES, rawInput.Length-3);
+            string val = Encoding.ASCII.GetString(rawInput, NUM_BITMASK_BYTES, rawInput.Length - NUM_BITMASK_BYTES);
             float f = 0;
             // If the text cannot be parsed, the weight is 0, and a 0 weight has WeightUnit
             // NoWeight. The scale sends a decimal point, whatever the current culture.

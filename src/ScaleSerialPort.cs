@@ -32,7 +32,7 @@ namespace TalveTro
         internal ScaleSerialPort(String ComPort, int BaudRate)
         {
             // A baud rate of 2400 selects the STX protocol; any other rate keeps the ESC default.
-            if( BaudRate == 2400 )
+            if( BaudRate == ScaleProtocolStx.DEFAULT_BAUD_RATE )
             {
                 this._ProtocolType = ScaleProtocolType.StxProtocol;
             }
@@ -54,7 +54,7 @@ namespace TalveTro
             {
                 // If the value does not parse, BaudRate stays 0, so the ESC protocol is kept.
                 Int32.TryParse(attrib.Value, out BaudRate);
-                if( BaudRate == 2400 )
+                if( BaudRate == ScaleProtocolStx.DEFAULT_BAUD_RATE )
                 {
                     this._ProtocolType = ScaleProtocolType.StxProtocol;
                 }

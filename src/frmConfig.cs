@@ -15,7 +15,7 @@ namespace TalveTro
             ShowVersion();
             // The designer places the wizard group to the right of the visible client area. Moving
             // it here makes it overlay the settings while it is visible.
-            gbAutoDetect.Location = new System.Drawing.Point(0x0C, 0x0C);
+            gbAutoDetect.Location = new System.Drawing.Point(12, 12);
 
             cboUnitsRequired.Items.Clear();
             // Filling the combo from the enum keeps it in step with ScaleUnits. It must be filled
@@ -484,13 +484,13 @@ namespace TalveTro
                     // The USB scale is checked only in the 9600 pass.
                     ScaleUSBProPlus spp = new ScaleUSBProPlus();
                     lstScalesToCheck.Add(spp);
-                    AddSerialPortsAndAutoDetect(this.lstScalesToCheck, 9600);
+                    AddSerialPortsAndAutoDetect(this.lstScalesToCheck, ScaleProtocolEsc.DEFAULT_BAUD_RATE);
                     break;
                 case AutoDetectSteps.ListenFor2400:
                     lblADMessage.Text = $"\nNo Scales found so far, trying to detect a different type.\n\nPlease weigh something using your connected scales.\n\nListening for {AutoDetectWaitSeconds} seconds";
                     lblADMessage.Refresh();
                     lstScalesToCheck = new List<IScale>();
-                    AddSerialPortsAndAutoDetect(this.lstScalesToCheck, 2400);
+                    AddSerialPortsAndAutoDetect(this.lstScalesToCheck, ScaleProtocolStx.DEFAULT_BAUD_RATE);
                     break;
                 case AutoDetectSteps.CheckFor9600:
                 case AutoDetectSteps.CheckFor2400:
