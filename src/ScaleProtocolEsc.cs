@@ -176,26 +176,26 @@ namespace TalveTro
                 {
                     // Empty fields, such as the one before a leading ESC, are skipped above, so
                     // taking Substring(1) of a single-letter field gives an empty value.
-                    string l = s.Substring(1);
+                    string value = s.Substring(1);
                     switch (s.Substring(0, 1))
                     {
                         case ESC_WEIGHT:
                             // On failure TryParse sets the out value to 0, so a bad number reads
                             // the same as an absent one. The scale sends a decimal point, whatever
                             // the current culture.
-                            float.TryParse(l, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out weight);
+                            float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out weight);
                             break;
                         case ESC_HEIGHT:
-                            float.TryParse(l, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out height);
+                            float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out height);
                             break;
                         case ESC_BMI:
-                            float.TryParse(l, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out bmi);
+                            float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out bmi);
                             break;
                         case ESC_PATIENT_ID:
-                            patientID = l;
+                            patientID = value;
                             break;
                         case ESC_UNITS:
-                            units = ScaleUnitsFromString(l);
+                            units = ScaleUnitsFromString(value);
                             break;
                     }
                 }

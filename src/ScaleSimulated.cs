@@ -83,16 +83,16 @@ namespace TalveTro
             // A missing or unparsable attribute leaves the field default (4 s, int.MaxValue).
             // Parsed values still pass through the property checks. Parsing uses the current
             // culture, as the formatting in Serialized does.
-            XmlAttribute aaMax = eleScale.Attributes[SIMULATED_ATTRIB_MAXIMUMREADINGSTOSEND];
-            if ((aaMax != null)
-                && int.TryParse(aaMax.Value, out maximumReadingsToSend))
+            XmlAttribute attrib = eleScale.Attributes[SIMULATED_ATTRIB_MAXIMUMREADINGSTOSEND];
+            if ((attrib != null)
+                && int.TryParse(attrib.Value, out maximumReadingsToSend))
             {
                 MaximumReadingsToSend =maximumReadingsToSend;
             }
 
-            aaMax = eleScale.Attributes[SIMULATED_ATTRIB_SECONDSBETWEENREADINGS];
-            if ((aaMax != null)
-                && double.TryParse(aaMax.Value, out secondsBetweenReadings))
+            attrib = eleScale.Attributes[SIMULATED_ATTRIB_SECONDSBETWEENREADINGS];
+            if ((attrib != null)
+                && double.TryParse(attrib.Value, out secondsBetweenReadings))
             {
                 SecondsBetweenReadings =  secondsBetweenReadings;
             }

@@ -203,24 +203,24 @@ namespace TalveTro
         private XmlElement ScaleElement(XmlDocument domScale, string ScaleType, string ComPort = null, string BaudRate=null)
         {
             XmlElement ScaleRoot = domScale.CreateElement("Scale");
-            XmlAttribute TypeAtt = domScale.CreateAttribute("Type");
-            TypeAtt.Value = ScaleType;
-            ScaleRoot.Attributes.SetNamedItem(TypeAtt);
+            XmlAttribute Attrib = domScale.CreateAttribute("Type");
+            Attrib.Value = ScaleType;
+            ScaleRoot.Attributes.SetNamedItem(Attrib);
 
             // Com and Baud are left out when they are null or empty, as they are for USB and
             // simulated scales.
             if (!String.IsNullOrEmpty(ComPort))
             {
-                TypeAtt = domScale.CreateAttribute("Com");
-                TypeAtt.Value = ComPort;
-                ScaleRoot.Attributes.SetNamedItem(TypeAtt);
+                Attrib = domScale.CreateAttribute("Com");
+                Attrib.Value = ComPort;
+                ScaleRoot.Attributes.SetNamedItem(Attrib);
             }
 
             if (!String.IsNullOrEmpty(BaudRate))
             {
-                TypeAtt = domScale.CreateAttribute("Baud");
-                TypeAtt.Value = BaudRate;
-                ScaleRoot.Attributes.SetNamedItem(TypeAtt);
+                Attrib = domScale.CreateAttribute("Baud");
+                Attrib.Value = BaudRate;
+                ScaleRoot.Attributes.SetNamedItem(Attrib);
             }
 
             return ScaleRoot;
@@ -251,12 +251,12 @@ namespace TalveTro
                         ScaleSerialPort ssp = item as ScaleSerialPort;
                         if (ssp != null)
                         {
-                            string[] NewSellItemValues = new string[2];
-                            NewSellItemValues[(int)ListViewColumns.ComPort] = ssp.ComPort;
+                            string[] NewItemValues = new string[2];
+                            NewItemValues[(int)ListViewColumns.ComPort] = ssp.ComPort;
                             // The baud column is derived from the scale's protocol, not stored on
                             // the scale.
-                            NewSellItemValues[(int)ListViewColumns.BaudRate] = ScaleInput.BaudRateFromProtocol(ssp.ProtocolType()).ToString();
-                            ListViewItem lvi = new ListViewItem(NewSellItemValues);
+                            NewItemValues[(int)ListViewColumns.BaudRate] = ScaleInput.BaudRateFromProtocol(ssp.ProtocolType()).ToString();
+                            ListViewItem lvi = new ListViewItem(NewItemValues);
                             lvSerialScales.Items.Add(lvi);
                         }
                     }
@@ -336,10 +336,10 @@ namespace TalveTro
             // add if not found existing
             if (!FoundExisting)
             {
-                string[] NewSellItemValues = new string[2];
-                NewSellItemValues[(int)ListViewColumns.ComPort]= ComPort;
-                NewSellItemValues[(int)ListViewColumns.BaudRate] = BaudRate.BaudRate;
-                ListViewItem lvi = new ListViewItem(NewSellItemValues);
+                string[] NewItemValues = new string[2];
+                NewItemValues[(int)ListViewColumns.ComPort]= ComPort;
+                NewItemValues[(int)ListViewColumns.BaudRate] = BaudRate.BaudRate;
+                ListViewItem lvi = new ListViewItem(NewItemValues);
                 lvi.Selected = true;
                 lvSerialScales.Items.Add(lvi);
             }
