@@ -203,8 +203,7 @@ namespace TalveTro
 
             // If no units field was seen, units stays ScaleSupplied, and the constructor then
             // throws ScaleException through setUnits.
-            ScaleReading sr = new ScaleReading(patientID, weight, height, bmi, units);
-            return sr;
+            return new ScaleReading(patientID, weight, height, bmi, units);
         }
 
         public List<byte> ScaleCommand(ScaleCommands command)

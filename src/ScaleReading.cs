@@ -248,12 +248,10 @@ namespace TalveTro
         /// </summary>
         internal ScaleReading Clone()
         {
-            ScaleReading newSR = new ScaleReading(this._patientID,
+            return new ScaleReading(this._patientID,
                 this._Weight, this._WeightUnit,
                 this._Height, this._HeightUnit,
                 this._bmi, this._scaleUnits, this._Recieved, this._error);
-
-            return newSR;
         }
         #region Additional COM interface methods
 

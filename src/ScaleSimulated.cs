@@ -228,8 +228,7 @@ namespace TalveTro
                 spid = pid;
             }
 
-            ScaleReading sr = new ScaleReading(spid, oweight, oheight, obmi, ScaleUnits.Imperial);
-            return sr;
+            return new ScaleReading(spid, oweight, oheight, obmi, ScaleUnits.Imperial);
         }
 
         public void SendReading(ScaleReading sr)

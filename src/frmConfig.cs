@@ -72,8 +72,7 @@ namespace TalveTro
                 this._CompleteEventRaised = true; // direct ref as we're in the same class and we're about to exit anyways.
                 if (this.SaveConfig!= null)
                 {
-                    SaveConfigHandlerArgs Se = new SaveConfigHandlerArgs();
-                    SaveConfig(this,Se);
+                    SaveConfig(this, new SaveConfigHandlerArgs());
                 }
             }
         }
@@ -152,8 +151,7 @@ namespace TalveTro
         {
             if (SaveConfig != null)
             {
-                SaveConfigHandlerArgs Args = new SaveConfigHandlerArgs(maximumReadingsToKeep, maximumSecondsToKeepReadings, keepLatestReadingForSeconds, unitsRequired, ScaleXML);
-                SaveConfig(this, Args);
+                SaveConfig(this, new SaveConfigHandlerArgs(maximumReadingsToKeep, maximumSecondsToKeepReadings, keepLatestReadingForSeconds, unitsRequired, ScaleXML));
                 // Setting the flag stops FormClosing from raising SaveConfig a second time.
                 _CompleteEventRaised = true; // the above raise obtains the xml and file name so doesnt need to come back to use again.
             }
