@@ -15,7 +15,7 @@ namespace TalveTro.Tests
         const string OtherPort = "/dev/ttyUSB8";
 
         [Fact]
-        public void J6_SimulatedScaleSendsAtMostMaximumReadingsToSend()
+        public void SimulatedScaleSendsAtMostMaximumReadingsToSend()
         {
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSimulated' MaximumReadingsToSend='2' SecondsBetweenReadings='0.1' /></ScaleList>",
                 "AllowSimulatedScale", "True");
@@ -33,7 +33,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J12_Apply_SavesTheDialogsSettingsAndReloadsTheScales()
+        public void Apply_SavesTheDialogsSettingsAndReloadsTheScales()
         {
             string port = "/dev/ttyUSB9";
             StartSerialLine(port, out Stream scaleEnd);
@@ -72,7 +72,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J12_ClosingWithoutApply_SavesNothing()
+        public void ClosingWithoutApply_SavesNothing()
         {
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSerialPort' Com='" + OtherPort + "' Baud='2400' /></ScaleList>");
             // The event source cannot be created, as for a user without the rights to.
@@ -95,7 +95,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J13_AutoDetect_PutsTheScaleThatSentAReadingInTheList()
+        public void AutoDetect_PutsTheScaleThatSentAReadingInTheList()
         {
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSerialPort' Com='" + OtherPort + "' Baud='9600' /></ScaleList>");
             AttachUsbScale();
@@ -114,7 +114,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J13_AutoDetect_WithNothingSending_Tries2400ThenCompletes()
+        public void AutoDetect_WithNothingSending_Tries2400ThenCompletes()
         {
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSerialPort' Com='" + OtherPort + "' Baud='9600' /></ScaleList>");
             frmConfig dialog = OpenDialog(control, true);
@@ -132,7 +132,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J16_DllSwitchBuild_ReportsNoUsbScales()
+        public void DllSwitchBuild_ReportsNoUsbScales()
         {
             string testFolder = Path.GetDirectoryName(new Uri(typeof(ConfigureTests).Assembly.CodeBase).LocalPath);
             string switchFolder = Path.Combine(TempFolder, "bin") + "/";

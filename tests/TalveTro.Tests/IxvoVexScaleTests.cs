@@ -13,7 +13,7 @@ namespace TalveTro.Tests
         [Theory]
         [InlineData("False", "1")]
         [InlineData("True", "2")]
-        public void J1_CreatesTheConfiguredScales_SimulatedOnlyWhenAllowed(string allowSimulated, string scalesPresent)
+        public void CreatesTheConfiguredScales_SimulatedOnlyWhenAllowed(string allowSimulated, string scalesPresent)
         {
             string scaleList = "<ScaleList><Scale Type='ScaleSerialPort' File='" + Path.Combine(TempFolder, "in") + "' Baud='9600' />"
                 + "<Scale Type='ScaleSimulated' SecondsBetweenReadings='60' /><Scale Type='Unknown' /></ScaleList>";
@@ -24,7 +24,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J1_WithoutAConfigFile_TheEmbeddedDefaultGivesNoScales()
+        public void WithoutAConfigFile_TheEmbeddedDefaultGivesNoScales()
         {
             IxvoVexScale control = Keep(new IxvoVexScale());
 
@@ -34,7 +34,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J1_WithAMalformedConfigFile_TheControlWorksWithNoScales()
+        public void WithAMalformedConfigFile_TheControlWorksWithNoScales()
         {
             File.WriteAllText(ConfigPath, "<configuration>");
             IxvoVexScale control = new IxvoVexScale();
@@ -45,7 +45,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J7_ReadingsAreStoredUpToTheLimit_RepeatsAndEmptyReadingsAreNotReported()
+        public void ReadingsAreStoredUpToTheLimit_RepeatsAndEmptyReadingsAreNotReported()
         {
             string input = Path.Combine(TempFolder, "in");
             IxvoVexScale control = CreateControl(FileScale(input));
@@ -70,7 +70,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J8_AStaleReadingIsBlanked()
+        public void AStaleReadingIsBlanked()
         {
             IxvoVexScale control = ControlWithReading("keepLatestReadingForSeconds", "1");
             Assert.Equal(150.5f, control.CurrentReading().Weight);
@@ -79,7 +79,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J9_ReadingsArriveInTheUnitsRequired()
+        public void ReadingsArriveInTheUnitsRequired()
         {
             IxvoVexScale control = ControlWithReading("unitsRequired", "Metric");
 
@@ -110,7 +110,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J10_SetPatientData_RefusesANullReadingOrPatient()
+        public void SetPatientData_RefusesANullReadingOrPatient()
         {
             IxvoVexScale control = CreateControl(FileScale(Path.Combine(TempFolder, "in")));
 
@@ -121,7 +121,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J11_AboutListsPathVersionConfigAndEachScale()
+        public void AboutListsPathVersionConfigAndEachScale()
         {
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleSimulated' SecondsBetweenReadings='60' MaximumReadingsToSend='0' /></ScaleList>",
                 "AllowSimulatedScale", "True");
@@ -135,7 +135,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J14_StatusCarriesMessagesAndExceptions()
+        public void StatusCarriesMessagesAndExceptions()
         {
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleUSBProPlus' /></ScaleList>");
             var updates = new System.Collections.Concurrent.ConcurrentQueue<Tuple<string, string>>();
@@ -154,7 +154,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J15_IsSafeForUntrustedCallersAndData()
+        public void IsSafeForUntrustedCallersAndData()
         {
             IObjectSafety safety = CreateControl("<ScaleList />");
             Guid iid = typeof(ICOMIxvoVexScale).GUID;

@@ -14,7 +14,7 @@ namespace TalveTro.Tests
         const string STX = "\u0002";
 
         [Fact]
-        public void J2_EscReadingOverASerialLine()
+        public void EscReadingOverASerialLine()
         {
             IxvoVexScale control = SerialScale(9600, out Stream scaleEnd);
             var readings = Readings(control);
@@ -32,7 +32,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J3_StxReadingsOverASerialLineAt2400()
+        public void StxReadingsOverASerialLineAt2400()
         {
             IxvoVexScale control = SerialScale(2400, out Stream scaleEnd);
             var readings = Readings(control);
@@ -55,7 +55,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J3_SerialInputSwitchedToStxBySuspectBytes_SetsItsPortTo2400()
+        public void SerialInputSwitchedToStxBySuspectBytes_SetsItsPortTo2400()
         {
             string port = StartSerialLine(out Stream scaleEnd);
             ScaleInputSerialPort input = new ScaleInputSerialPort(port, ScaleProtocolType.EscProtocol);
@@ -92,13 +92,13 @@ namespace TalveTro.Tests
         [InlineData(0x70, ScaleErrors.MinusWeightUnder0)]
         [InlineData(0x60, ScaleErrors.ZeroCountsTooLow)]
         [InlineData(0x40, ScaleErrors.LowBattery)]
-        public void J3_StxErrorFlags(int flags, ScaleErrors error)
+        public void StxErrorFlags(int flags, ScaleErrors error)
         {
             Assert.Equal(error, new ScaleProtocolStx().BytesToScaleReading(new byte[] { (byte)flags, 0, 0, (byte)'1' }).Error);
         }
 
         [Fact]
-        public void J3_StxWaitsForTheReadingEnd_AndReportsSuspectBytes()
+        public void StxWaitsForTheReadingEnd_AndReportsSuspectBytes()
         {
             ScaleProtocolStx protocol = new ScaleProtocolStx();
             var readings = new List<ScaleReading>();
@@ -113,7 +113,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J4_EachFileDroppedAtThePathIsReadOnce()
+        public void EachFileDroppedAtThePathIsReadOnce()
         {
             string input = Path.Combine(TempFolder, "in");
             IxvoVexScale control = CreateControl(FileScale(input));
@@ -129,7 +129,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J5_UsbScale_SwitchesToStxOnSuspectBytes_AndDumpsThem()
+        public void UsbScale_SwitchesToStxOnSuspectBytes_AndDumpsThem()
         {
             AttachUsbScale();
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleUSBProPlus' /></ScaleList>");
@@ -151,7 +151,7 @@ namespace TalveTro.Tests
         }
 
         [Fact]
-        public void J5_WithoutDumpProtocolSwitching_NoDumpIsWritten()
+        public void WithoutDumpProtocolSwitching_NoDumpIsWritten()
         {
             AttachUsbScale();
             IxvoVexScale control = CreateControl("<ScaleList><Scale Type='ScaleUSBProPlus' /></ScaleList>", "DumpProtocolSwitching", "False");
