@@ -156,21 +156,21 @@ namespace TalveTro
                 // kept only by assigning it back.
                 XmlDocument xdoc = new XmlDocument();
                 xdoc.XmlResolver = null;
-                string ScaleList = AppSettingGet(SETTING_SCALELIST, SETTING_DEFAULT_SCALELIST);
+                string scaleListXml = AppSettingGet(SETTING_SCALELIST, SETTING_DEFAULT_SCALELIST);
                 // Throws if the stored text is not well-formed XML.
-                xdoc.LoadXml(ScaleList);
+                xdoc.LoadXml(scaleListXml);
                 return xdoc;
             }
             set
             {
-                string value1 = SETTING_DEFAULT_SCALELIST;
+                string scaleListXml = SETTING_DEFAULT_SCALELIST;
                 if (value != null)
                 {
                     // Only the root element is kept; any declaration, comments or processing
                     // instructions outside it are dropped.
-                    value1 = value.DocumentElement.OuterXml;
+                    scaleListXml = value.DocumentElement.OuterXml;
                 }
-                AppSettingSet(SETTING_SCALELIST, value1);
+                AppSettingSet(SETTING_SCALELIST, scaleListXml);
             }
         }
 

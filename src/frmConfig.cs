@@ -533,9 +533,9 @@ namespace TalveTro
                 // re-enables them.
                 btnADNext.Enabled = false;
                 btnADPrevious.Enabled = false;
-                foreach (IScale spp in lstScalesToCheck)
+                foreach (IScale scale in lstScalesToCheck)
                 {
-                    this.AutoDetectIScale(spp);
+                    this.AutoDetectIScale(scale);
                 }
 
 
@@ -544,9 +544,9 @@ namespace TalveTro
                 {
                     // One candidate is created per port present right now, all at the baud rate of
                     // this pass.
-                    ScaleSerialPort SerialPort = new ScaleSerialPort(Port, BaudRate);
-                    this.AutoDetectIScale(SerialPort);
-                    lstScalesToCheck.Add(SerialPort);
+                    ScaleSerialPort SerialScale = new ScaleSerialPort(Port, BaudRate);
+                    this.AutoDetectIScale(SerialScale);
+                    lstScalesToCheck.Add(SerialScale);
                 }
                 pbAdListening.Value = 0;
                 pbAdListening.Visible = true;
