@@ -485,9 +485,7 @@ namespace TalveTro
             sp = new SerialPort();           
             sp.PortName     = ComPort;
             // Baud rate, parity and stop bits come from the protocol active when Init is called.
-            sp.BaudRate     = this.ScaleProtocol.DefaultBaudRate();
-            sp.Parity       = this.ScaleProtocol.Parity();
-            sp.StopBits     = this.ScaleProtocol.StopBits();
+            SwitchProtocol( this.ScaleProtocol );
             // A 10 ms read timeout keeps reads short. The loop reads only the count reported by
             // BytesToRead in any case.
             sp.ReadTimeout  = 10;
